@@ -219,9 +219,6 @@ namespace GalroRel.MdxDirectSound
             {
                 MessageBox.Show("Cannot find sound device. Application will exit.");
                 Close();
-                // Rethrown after Close so the failure is not swallowed; the form is already
-                // closing, so the user sees the message and then the exception.
-                throw;
             }
         }
 

@@ -38,9 +38,14 @@ namespace GalroRel.MdxDirectSound.Tests
             Environment.SetEnvironmentVariable("DIRECTSOUND_OUT", null);
             SimpleMdxPlayer player = new SimpleMdxPlayer();
             string shown = null;
+            Exception thrown = null;
+            ThreadExceptionEventHandler crash = (sender, e) => thrown = e.Exception;
+            Application.ThreadException += crash;
             Answer(player.Show, box => { shown = box.GetType().Name; box.Close(); });
+            Application.ThreadException -= crash;
             Assert.Equal("MessageBoxForm", shown);
             Assert.True(player.IsDisposed);
+            Assert.Null(thrown);
         }
 
         [Fact]
