@@ -7,7 +7,7 @@ namespace GalroRel.MdxDirectSound.Tests
     using System.Threading;
     using System.Windows.Forms;
     using Xunit;
-    /// <summary>The jobs, clicked on a shown form whose device plays into a temporary file.</summary>
+    /// <summary>The player, clicked on a shown form whose device plays into a temporary file.</summary>
     public class SimpleMdxPlayerTests : IDisposable
     {
         string m_Played = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".raw");
